@@ -9,8 +9,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Timers;
 using System.Windows.Forms;
-using UTM.Command;
-using UTM.Util;
+using CmdTranslator = UTM.Command;
+using UTM_UNIT = UTM.Command.UTM_UNIT;
 
 namespace UTMLink
 {
@@ -153,7 +153,7 @@ namespace UTMLink
                 }
 
                 //ヘッダの文言
-                if (unit == UTM_UNIT.ENGLISH)
+                if (unit == UTM_UNIT._0R01INCH)
                 {
                     dataGridViewMeasurant.Columns[1].HeaderText += "[in]";
                     dataGridViewMeasurant.Columns[2].HeaderText += "[in/µs]";
