@@ -65,7 +65,7 @@ namespace UTM
       public Command()
       {
          comPort = new cscom.Port();
-         comPort.port1.DiscardNull = true;
+         if(Type.GetType("Mono.Runtime") == null) comPort.port1.DiscardNull = true; // MonoはDiscardNull未実装
       }
 
       public Command(cscom.Setting setting)
@@ -73,7 +73,7 @@ namespace UTM
          if(comPort == null || comPort.port1.PortName != setting.PortName)
          {
             comPort = new cscom.Port(setting);
-            comPort.port1.DiscardNull = true;
+            if(Type.GetType("Mono.Runtime") == null) comPort.port1.DiscardNull = true; // MonoはDiscardNull未実装
          }
          else
          {

@@ -135,7 +135,7 @@ namespace UTMLink
         /// <param name="e"></param>
         private void comboBoxComPort_TextChanged(object sender, EventArgs e)
         {
-            Regex rgx = new Regex("^COM[0-9]{0,3}$");
+            Regex rgx = new Regex("^(COM[0-9]{0,3}|/dev/tty(S|USB|ACM)[0-9]{1,3})$");
             if (!rgx.IsMatch(comboBoxComPort.Text))
             {
                 MessageBox.Show(Resources.DG_COMInputErrorDetail, Resources.DG_COMInputErrorTitle, MessageBoxButtons.OK, MessageBoxIcon.Stop);
