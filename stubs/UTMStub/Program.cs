@@ -192,7 +192,7 @@ namespace UTMStub
                 DateTime dt = new DateTime(2000 + BitConverter.ToInt16(eeprom, a + 8), eeprom[a + 10], eeprom[a + 11],
                     eeprom[a + 12], eeprom[a + 13], eeprom[a + 14]);
                 measurants.Add(BitConverter.ToUInt32(eeprom, a + 20).ToString("D6") + ","
-                    + BitConverter.ToInt32(eeprom, a + 24).ToString("D6") + ","
+                    + BitConverter.ToInt32(eeprom, a + 24).ToString("000000;-00000") + ","
                     + BitConverter.ToUInt32(eeprom, a + 28).ToString("D5") + ","
                     + dt.ToString(DATE_FORMAT, CultureInfo.InvariantCulture));
             }
