@@ -192,7 +192,7 @@ namespace UTMLink
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(8F, 15F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(400, 80);
+            this.ClientSize = new System.Drawing.Size(400, 100);
             this.ControlBox = false;
             this.Controls.Add(this.progressBar);
             this.Controls.Add(this.labelDetail);
