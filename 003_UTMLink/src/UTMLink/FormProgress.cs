@@ -47,7 +47,7 @@ namespace UTMLink
         /// 選択された計測値を削除する
         /// </summary>
         public FormProgress(FormConnect fc, bool[] isChecked, string title, string detail)
-            : this(fc, isChecked, title, detail, TIME_CONSUMING_TASK.DELETE_USER_STORAGE, 0)
+            : this(fc, isChecked, title, detail, TIME_CONSUMING_TASK.DELETE_USER_STORAGE, UTM.Command.ToDeleteArgument(isChecked, PACKET_NUM).Length)
         {
         }
 
@@ -118,7 +118,6 @@ namespace UTMLink
         private bool DeleteUserStorage()
         {
             string[] args = UTM.Command.ToDeleteArgument(isChecked, PACKET_NUM);
-            BeginInvoke((Action)(() => progressBar.Maximum = Math.Max(args.Length, 1)));
             for (int i = 0; i < args.Length; i++)
             {
                 string ret = fc.cmd.DeleteUserMeasurant(args[i]);
