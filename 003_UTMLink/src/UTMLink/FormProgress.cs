@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace UTMLink
@@ -40,27 +39,31 @@ namespace UTMLink
         public bool ExecuteResult { get; private set; }
 
         private FormConnect fc;
-        private bool[] isChecked;
+        private string[] deleteArgs;
         private TIME_CONSUMING_TASK task;
 
         /// <summary>
         /// 選択された計測値を削除する
         /// </summary>
         public FormProgress(FormConnect fc, bool[] isChecked, string title, string detail)
-            : this(fc, isChecked, title, detail, TIME_CONSUMING_TASK.DELETE_USER_STORAGE, UTM.Command.ToDeleteArgument(isChecked, PACKET_NUM).Length)
+            : this(fc, isChecked, title, detail, TIME_CONSUMING_TASK.DELETE_USER_STORAGE, 0)
         {
         }
 
         /// <summary>
         /// taskを行う
         /// </summary>
-        /// <param name="num">処理する件数の見込み。不明なら0以下</param>
+        /// <param name="num">読み取る件数の見込み。不明なら0以下(削除では選択から数える)</param>
         public FormProgress(FormConnect fc, bool[] isChecked, string title, string detail, TIME_CONSUMING_TASK task, int num)
         {
             InitializeComponent();
             this.fc = fc;
-            this.isChecked = isChecked;
             this.task = task;
+            if (task == TIME_CONSUMING_TASK.DELETE_USER_STORAGE)
+            {
+                deleteArgs = UTM.Command.ToDeleteArgument(isChecked, PACKET_NUM);
+                num = deleteArgs.Length;
+            }
             this.Text = title;
             this.labelDetail.Text = detail;
             if (num > 0)
@@ -117,10 +120,9 @@ namespace UTMLink
         /// </summary>
         private bool DeleteUserStorage()
         {
-            string[] args = UTM.Command.ToDeleteArgument(isChecked, PACKET_NUM);
-            for (int i = 0; i < args.Length; i++)
+            for (int i = 0; i < deleteArgs.Length; i++)
             {
-                string ret = fc.cmd.DeleteUserMeasurant(args[i]);
+                string ret = fc.cmd.DeleteUserMeasurant(deleteArgs[i]);
                 if (string.IsNullOrEmpty(ret) || fc.cmd.comPort.IsTimeouted)
                 {
                     return false;
