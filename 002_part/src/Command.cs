@@ -96,7 +96,7 @@ namespace UTM
       /// </remarks>
       public DateTime? SetRTC()
       {
-         return _AccessRTC("RTC " + DateTime.Now.ToString("yy/MM/dd,HH:mm:ss"));
+         return _AccessRTC("RTC " + DateTime.Now.ToString("yy/MM/dd,HH:mm:ss", CultureInfo.InvariantCulture));
       }
 
       /// <summary>
@@ -397,7 +397,7 @@ namespace UTM
       {
          string ret = GetData(cmdtxt);
          DateTime t;
-         if(ret.Contains(",") && DateTime.TryParse(ret.Replace(',', ' '), out t))
+         if(ret.Contains(",") && DateTime.TryParseExact(ret.Replace(',', ' '), "yy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out t))
          {
             return t;
          }
@@ -985,7 +985,7 @@ namespace UTM
 
       public static bool IsRtcOK(DateTime dt)
       {
-         return Command.IsRtcOK(dt, 60000);
+         return Command.IsRtcOK(dt, 60);
       }
 
       public static bool IsRtcOK(DateTime dt, uint threshold)

@@ -26,16 +26,20 @@ namespace UTMLink.Tests
             }
         }
 
-        [Fact]
-        public void ClockIsSetAndRead()
+        [Theory]
+        [InlineData("ja-JP")]
+        [InlineData("fi-FI")]
+        public void ClockIsSetAndRead(string name)
         {
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("ja-JP");
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(name);
             try
             {
                 using (var meter = new Meter("210"))
                 using (Command cmd = meter.Connect())
                 {
+                    cmd.GetData("RTC " + DateTime.Now.AddHours(-3).ToString("yy/MM/dd,HH:mm:ss", CultureInfo.InvariantCulture));
+                    Assert.False(Command.IsRtcOK(cmd.GetRTC().Value));
                     Assert.True(Command.IsRtcOK(cmd.SetRTC().Value, 5));
                     Assert.True(Command.IsRtcOK(cmd.GetRTC().Value, 5));
                 }
