@@ -1002,18 +1002,18 @@ namespace UTM
          case Command.UTM_UNIT._0R1MM:
             {
                tmp = Math.Round(tmp, 1, MidpointRounding.AwayFromZero);
-               return tmp.ToString($"F1");
+               return tmp.ToString($"F1", CultureInfo.InvariantCulture);
             }
          case Command.UTM_UNIT._0R01MM:
             {
                tmp = Math.Round(tmp, 2, MidpointRounding.AwayFromZero);
-               return tmp.ToString($"F2");
+               return tmp.ToString($"F2", CultureInfo.InvariantCulture);
             }
          case Command.UTM_UNIT._0R01INCH:
             {
                tmp = tmp / 25.4m;
                tmp = Math.Round(tmp, 3, MidpointRounding.AwayFromZero);
-               return tmp.ToString($"F3");
+               return tmp.ToString($"F3", CultureInfo.InvariantCulture);
             }
          default:
             return null;
@@ -1025,17 +1025,17 @@ namespace UTM
          decimal mm = Command.ThicknessToMili(thickness, typeNum);
          if(isImperial)
          {
-            return Command.MiliToInch(mm).ToString($"F3");
+            return Command.MiliToInch(mm).ToString($"F3", CultureInfo.InvariantCulture);
          }
          else
          {
             if(IsType2XX(typeNum))
             {
-               return mm.ToString($"F2");
+               return mm.ToString($"F2", CultureInfo.InvariantCulture);
             }
             else
             {
-               return mm.ToString($"F1");
+               return mm.ToString($"F1", CultureInfo.InvariantCulture);
             }
          }
       }
@@ -1071,7 +1071,7 @@ namespace UTM
                tmp /= 1000000.0m;
                tmp = Math.Round(tmp, 4, MidpointRounding.AwayFromZero);
 
-               return tmp.ToString($"F4");
+               return tmp.ToString($"F4", CultureInfo.InvariantCulture);
             }
          default:
             return null;

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using UTM;
 using Xunit;
 
@@ -50,18 +51,30 @@ namespace UTMLink.Tests
             }
         }
 
-        [Fact]
-        public void ThicknessAndSonicVelocityTextPerUnitAndType()
+        [Theory]
+        [InlineData("ja-JP")]
+        [InlineData("fi-FI")]
+        public void ThicknessAndSonicVelocityTextPerUnitAndType(string name)
         {
-            Assert.Equal("12.3", Command.ThicknessToString(12345, Command.UTM_UNIT._0R1MM));
-            Assert.Equal("12.35", Command.ThicknessToString(12345, Command.UTM_UNIT._0R01MM));
-            Assert.Equal("0.486", Command.ThicknessToString(12345, Command.UTM_UNIT._0R01INCH));
-            Assert.Equal("12.3", Command.ThicknessToString(12345, 110, false));
-            Assert.Equal("12.35", Command.ThicknessToString(12345, 210, false));
-            Assert.Equal("0.484", Command.ThicknessToString(12345, 110, true));
-            Assert.Equal("5920", Command.SonicVelocityToString(5920, Command.UTM_UNIT._0R01MM));
-            Assert.Equal("0.2331", Command.SonicVelocityToString(5920, Command.UTM_UNIT._0R01INCH));
-            Assert.Null(Command.SonicVelocityToString(5920, (Command.UTM_UNIT)9));
+            // the list and the CSV file show a decimal point whatever the culture
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(name);
+            try
+            {
+                Assert.Equal("12.3", Command.ThicknessToString(12345, Command.UTM_UNIT._0R1MM));
+                Assert.Equal("12.35", Command.ThicknessToString(12345, Command.UTM_UNIT._0R01MM));
+                Assert.Equal("0.486", Command.ThicknessToString(12345, Command.UTM_UNIT._0R01INCH));
+                Assert.Equal("12.3", Command.ThicknessToString(12345, 110, false));
+                Assert.Equal("12.35", Command.ThicknessToString(12345, 210, false));
+                Assert.Equal("0.484", Command.ThicknessToString(12345, 110, true));
+                Assert.Equal("5920", Command.SonicVelocityToString(5920, Command.UTM_UNIT._0R01MM));
+                Assert.Equal("0.2331", Command.SonicVelocityToString(5920, Command.UTM_UNIT._0R01INCH));
+                Assert.Null(Command.SonicVelocityToString(5920, (Command.UTM_UNIT)9));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
