@@ -1123,16 +1123,21 @@ namespace UTM
       ///true/falseの配列から、max個ごとに分割したdeleteコマンドの引数を作る
       ///</summary>
       ///<param name="bs">刷新の配列。</param>
-      ///<returns>刷新の配列に入っている"true"を削除するための文字列の配列。</returns>
+      ///<returns>刷新の配列に入っている"true"を削除するための文字列の配列。bsがnullならnull。</returns>
       public static string[] ToDeleteArgument(bool[] bs, int max)
       {
          //まずは連続しているところ群を作る。
          string[] selectedBlockArgs = ToDeleteArgument(bs);
+         if(selectedBlockArgs == null)
+         {
+            return null;
+         }
 
          List<string> argList = new List<string>();
          foreach(string selected in selectedBlockArgs)
          {
-            foreach(string item in SplitDeleteArgument(selected, max))
+            //分割できない群はそのまま渡す(範囲外の群はDeleteUserMeasurantが削除しない)。
+            foreach(string item in SplitDeleteArgument(selected, max) ?? new string[] { selected })
             {
                argList.Add(item);
             }

@@ -19,6 +19,9 @@ namespace UTMLink.Tests
             Assert.Empty(Command.ToDeleteArgument(new[] { false, false }));
             Assert.Null(Command.ToDeleteArgument(null));
             Assert.Equal(new[] { "7,7", "3,4", "0,2" }, Command.ToDeleteArgument(new[] { true, true, true, true, true, false, false, true }, 3));
+            // a block past the rows DL_US takes is handed on whole, for DeleteUserMeasurant to refuse
+            Assert.Equal(new[] { "0,1015" }, Command.ToDeleteArgument(Enumerable.Repeat(true, Command.USERMESSURANT_MAX).ToArray(), FormProgress.PACKET_NUM));
+            Assert.Null(Command.ToDeleteArgument(null, 3));
         }
 
         [Fact]

@@ -144,7 +144,8 @@ namespace UTMLink
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             ExecuteResult = (e.Error == null && (bool)e.Result);
-            Close();
+            // すぐ終わった処理でもモーダルループを抜けるよう、Close()でなくDialogResultで閉じる(Mono)
+            DialogResult = DialogResult.OK;
         }
 
         #region Designer領域
