@@ -223,6 +223,22 @@ namespace UTMLink.Tests
             }
         }
 
+        [Fact]
+        public void DeleteThatTimesOutOnlyWarnsAndClosesTheList()
+        {
+            using (Meter.DeafFromDelete(FIVE))
+            using (var fc = new FormConnect())
+            {
+                string[] boxes = null;
+                Ui.Connect(fc, Meter.PORT, list =>
+                {
+                    Grid(list).Rows[0].Cells[0].Value = false;
+                    boxes = Ui.Answering(DialogResult.Yes, () => Ui.Click(list, "buttonDelete_Click")).ToArray();
+                });
+                Assert.Equal(new[] { Box("DG_DeleteMessurantTitle", "DG_DeleteMessurantDetail"), Box("DG_TimeoutTitle", "DG_TimeoutDetail") }, boxes);
+            }
+        }
+
         [Theory]
         [InlineData(5, new[] { 1, 3 })]
         [InlineData(5, new int[0])]

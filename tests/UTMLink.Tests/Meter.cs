@@ -17,28 +17,39 @@ namespace UTMLink.Tests
         private readonly Process socat;
         private readonly string data = Path.GetTempFileName();
 
+        private static readonly string STUB = "mono " + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UTMStub.exe") + " {0} ";
+
         public Meter(string type, params string[] measurants)
-            : this(measurants, "mono " + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UTMStub.exe") + " {0} " + type)
+            : this(measurants, STUB + type, true)
         {
-            // the meter answers once mono has started it
-            using (Command cmd = Connect())
-            {
-                cmd.GetData(10000, "VER");
-            }
         }
 
         /// <summary>Another program behind the port in place of the meter</summary>
         public static Meter Answering(string exec)
         {
-            return new Meter(new string[0], exec);
+            return new Meter(new string[0], exec, false);
         }
 
-        /// <param name="exec">the program behind the port; {0} is a CSV file of the measurants</param>
-        private Meter(string[] measurants, string exec)
+        /// <summary>The stand-in meter (type 210) that answers nothing from the first DL_US on</summary>
+        public static Meter DeafFromDelete(params string[] measurants)
+        {
+            return new Meter(measurants, "sed -u /^DL_US/Q | " + STUB + "210; cat >/dev/null", true);
+        }
+
+        /// <param name="exec">the shell command behind the port; {0} is a CSV file of the measurants</param>
+        private Meter(string[] measurants, string exec, bool answers)
         {
             File.WriteAllLines(data, measurants);
-            socat = Process.Start(new ProcessStartInfo("socat", "PTY,link=" + PORT + ",raw,echo=0 \"EXEC:" + string.Format(exec, data) + "\"") { UseShellExecute = false });
+            socat = Process.Start(new ProcessStartInfo("socat", "PTY,link=" + PORT + ",raw,echo=0 \"SYSTEM:" + string.Format(exec, data) + "\"") { UseShellExecute = false });
             for (int i = 0; i < 200 && !File.Exists(PORT); i++) Thread.Sleep(50);
+            if (answers)
+            {
+                // the meter answers once mono has started it
+                using (Command cmd = Connect())
+                {
+                    cmd.GetData(10000, "VER");
+                }
+            }
         }
 
         public static string[] Measurants(int count)

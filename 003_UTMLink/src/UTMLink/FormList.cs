@@ -472,7 +472,11 @@ namespace UTMLink
                     if (fc.cmd.comPort.IsTimeouted)
                         FormConnect.ErrorDialog_TimeOut();
                 }
-                if (fc.cmd.comPort.IsTimeouted) Close();
+                if (fc.cmd.comPort.IsTimeouted)
+                {
+                    Close();
+                    return;
+                }
 
                 MessurantNum = (unexpected ? -1 : MessurantNum - deleteNum);
                 enableToDeleteMemo = true;
