@@ -28,8 +28,10 @@ namespace UTMLink.Tests
         public void FormSettingSavedThenLoaded()
         {
             string path = Path.GetTempFileName();
-            new mySetting() { PortName = "/dev/ttyUSB0" }.Save(path);
-            Assert.Equal("/dev/ttyUSB0", new mySetting(path).PortName);
+            new mySetting() { PortName = "/dev/ttyUSB0", SavePath = "/tmp/csv" }.Save(path);
+            var set = new mySetting(path);
+            Assert.Equal("/dev/ttyUSB0", set.PortName);
+            Assert.Equal("/tmp/csv", set.SavePath);
             File.Delete(path);
             Assert.Throws<FileNotFoundException>(() => new mySetting(path));
         }

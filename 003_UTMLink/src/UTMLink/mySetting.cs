@@ -57,7 +57,9 @@ namespace UTMLink
                 {
                     using (StreamReader sr = new StreamReader(path, System.Text.Encoding.GetEncoding(ENCODING)))
                     {
-                        this.PortName = ((mySetting)serializer.Deserialize(sr)).PortName;
+                        mySetting set = (mySetting)serializer.Deserialize(sr);
+                        this.PortName = set.PortName;
+                        this.SavePath = set.SavePath;
                     }
                 }
                 catch (Exception e)
