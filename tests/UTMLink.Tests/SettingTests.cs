@@ -54,6 +54,8 @@ namespace UTMLink.Tests
                 Assert.Equal(new[] { true, false }, Utility.GetBools(dgv, 0));
                 Assert.Null(Utility.GetBools(dgv, 1));
                 Assert.Null(Utility.GetBools(dgv, 3));
+                dgv.AllowUserToAddRows = true;
+                Assert.Equal(new[] { true, false, false }, Utility.GetBools(dgv, 0));
                 Assert.True(Utility.CellIsBlank(dgv.Rows[1].Cells[2]));
                 Assert.False(Utility.CellIsBlank(dgv.Rows[0].Cells[2]));
             }
