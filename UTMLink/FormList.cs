@@ -9,7 +9,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Timers;
 using System.Windows.Forms;
-using CmdTranslator = UTM.Command;
 using UTM_UNIT = UTM.Command.UTM_UNIT;
 
 namespace UTMLink
@@ -48,18 +47,18 @@ namespace UTMLink
         private void AddData(string rcv)
         {
             //計測項目ごとのデータに分割
-            string[] dataArr = rcv.Split(CmdTranslator.SEPARATOR_ARG.ToCharArray());
+            string[] dataArr = rcv.Split(UTM.Command.SEPARATOR_ARG.ToCharArray());
             if (dataArr.Length >= 5)
             {
                 uint tickness;
-                uint.TryParse(dataArr[CmdTranslator.INDEX_US_MEASURANT], out tickness);
+                uint.TryParse(dataArr[UTM.Command.INDEX_US_MEASURANT], out tickness);
                 uint sonicVelocity;
-                uint.TryParse(dataArr[CmdTranslator.INDEX_US_SONICVELOCITY], out sonicVelocity);
+                uint.TryParse(dataArr[UTM.Command.INDEX_US_SONICVELOCITY], out sonicVelocity);
                 int rp;
-                int.TryParse(dataArr[CmdTranslator.INDEX_US_RP], out rp);
+                int.TryParse(dataArr[UTM.Command.INDEX_US_RP], out rp);
 
                 //一覧に追加
-                AddData(tickness, sonicVelocity, rp, dataArr[CmdTranslator.INDEX_US_DATE] + ' ' + dataArr[CmdTranslator.INDEX_US_TIME]);
+                AddData(tickness, sonicVelocity, rp, dataArr[UTM.Command.INDEX_US_DATE] + ' ' + dataArr[UTM.Command.INDEX_US_TIME]);
             }
         }
 
@@ -79,8 +78,8 @@ namespace UTMLink
             if (isRpVisible)
             {
                 dataGridViewMeasurant.Rows.Add(checkBoxAll.Checked,
-                        CmdTranslator.ThicknessToString(tickness, unit),
-                        CmdTranslator.SonicVelocityToString(sv, unit),
+                        UTM.Command.ThicknessToString(tickness, unit),
+                        UTM.Command.SonicVelocityToString(sv, unit),
                         rp,
                         dt);
             }
@@ -96,8 +95,8 @@ namespace UTMLink
         private void AddData(uint tickness, uint sv, string dt)
         {
             dataGridViewMeasurant.Rows.Add(checkBoxAll.Checked,
-                    CmdTranslator.ThicknessToString(tickness, unit),
-                    CmdTranslator.SonicVelocityToString(sv, unit),
+                    UTM.Command.ThicknessToString(tickness, unit),
+                    UTM.Command.SonicVelocityToString(sv, unit),
                     dt);
         }
 
@@ -252,7 +251,7 @@ namespace UTMLink
                         return;
                     }
                 }
-                while (!CmdTranslator.IsLastUserMessurant(rcv));
+                while (!UTM.Command.IsLastUserMessurant(rcv));
 
                 //改行を消して分割
                 rcv = Utility.MyTrimEnd(sb.ToString(), Environment.NewLine);
@@ -289,7 +288,7 @@ namespace UTMLink
             {
                 foreach (string rcv in lines)
                 {
-                    if (!CmdTranslator.IsDummyUM(rcv))
+                    if (!UTM.Command.IsDummyUM(rcv))
                         AddData(rcv);
                 }
 
@@ -461,8 +460,8 @@ namespace UTMLink
                     else
                     {
                         //まとめて削除
-                        string[] dummyNs = CmdTranslator.ToDeleteArgument(isChecked);
-                        foreach (string n in dummyNs)
+                        string[] deleteArgs = UTM.Command.ToDeleteArgument(isChecked);
+                        foreach (string n in deleteArgs)
                         {
                             fc.cmd.DeleteUserMeasurant(n);
                         }
