@@ -132,10 +132,7 @@ namespace UTMLink
                         return;
                     }
 
-                    Stopwatch sw = new Stopwatch();
-                    sw.Start();
                     LoadUserMeasurant();
-                    sw.Stop();
                 }
 
                 //ダイアログの初期表示ディレクトリ
