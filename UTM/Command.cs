@@ -77,7 +77,7 @@ namespace UTM
          }
          else
          {
-            throw new System.UnauthorizedAccessException();
+            throw new UnauthorizedAccessException();
          }
       }
       #endregion
@@ -162,7 +162,7 @@ namespace UTM
                   for(int i = 1;i < strs.Length;i++)
                   {
                      byte tmp = 0;
-                     if(Byte.TryParse(strs[i], System.Globalization.NumberStyles.HexNumber, null, out tmp))
+                     if(Byte.TryParse(strs[i], NumberStyles.HexNumber, null, out tmp))
                      {
                         dat[i - 1] = tmp;
                      }
@@ -666,15 +666,13 @@ namespace UTM
 
       public static byte[] ToByte(int val)
       {
-         byte[] bytes = ToByte((uint)val);
-         return bytes;
+         return ToByte((uint)val);
       }
 
 
       public static byte[] ToByte(ushort val)
       {
-         byte[] ret = new byte[] { (byte)(val & 0xFF), (byte)((val >> 8) & 0xFF) };
-         return ret;
+         return new byte[] { (byte)(val & 0xFF), (byte)((val >> 8) & 0xFF) };
       }
 
       public static byte[] ToByte(short val)
@@ -704,10 +702,10 @@ namespace UTM
             int dLen = (bytes.Length / rets.Length); // データの長さ
             string[] args = new string[dLen + 1]; //アドレスを入れるので+1 
 
-            args[(0)] = (address + (i * Command.USERMESSURANT_BYTENUM / 2)).ToString("X4");
+            args[0] = (address + (i * Command.USERMESSURANT_BYTENUM / 2)).ToString("X4");
             for(int j = 0;j < dLen;j++)
             {
-               args[(1 + j)] = bytes[i * dLen + j].ToString("X2");
+               args[1 + j] = bytes[i * dLen + j].ToString("X2");
             }
 
             rets[i] = String.Join(Command.SEPARATOR_ARG, args);
@@ -784,7 +782,7 @@ namespace UTM
       /// <returns>変換した数値。</returns>
       public static ushort ToUInt16(byte[] bs)
       {
-         return (ushort)(((bs[1]) << 8) | (bs[0]));
+         return (ushort)((bs[1] << 8) | bs[0]);
       }
 
       /// <summary>
@@ -815,7 +813,7 @@ namespace UTM
          if(IsDeleteArgument(arg))
          {
             string[] strs = arg.Split(",".ToCharArray());
-            if(Int32.TryParse(strs[0], out nIdx[(0)]) && Int32.TryParse(strs[1], out nIdx[(1)]))
+            if(Int32.TryParse(strs[0], out nIdx[0]) && Int32.TryParse(strs[1], out nIdx[1]))
             {
                return true;
             }
@@ -996,24 +994,24 @@ namespace UTM
 
       public static string ThicknessToString(uint thickness, Command.UTM_UNIT unit)
       {
-         decimal tmp = (decimal)thickness / 1000.0m;
+         decimal tmp = thickness / 1000.0m;
          switch(unit)
          {
          case Command.UTM_UNIT._0R1MM:
             {
                tmp = Math.Round(tmp, 1, MidpointRounding.AwayFromZero);
-               return tmp.ToString($"F1", CultureInfo.InvariantCulture);
+               return tmp.ToString("F1", CultureInfo.InvariantCulture);
             }
          case Command.UTM_UNIT._0R01MM:
             {
                tmp = Math.Round(tmp, 2, MidpointRounding.AwayFromZero);
-               return tmp.ToString($"F2", CultureInfo.InvariantCulture);
+               return tmp.ToString("F2", CultureInfo.InvariantCulture);
             }
          case Command.UTM_UNIT._0R01INCH:
             {
                tmp = tmp / 25.4m;
                tmp = Math.Round(tmp, 3, MidpointRounding.AwayFromZero);
-               return tmp.ToString($"F3", CultureInfo.InvariantCulture);
+               return tmp.ToString("F3", CultureInfo.InvariantCulture);
             }
          default:
             return null;
@@ -1025,24 +1023,24 @@ namespace UTM
          decimal mm = Command.ThicknessToMili(thickness, typeNum);
          if(isImperial)
          {
-            return Command.MiliToInch(mm).ToString($"F3", CultureInfo.InvariantCulture);
+            return Command.MiliToInch(mm).ToString("F3", CultureInfo.InvariantCulture);
          }
          else
          {
             if(IsType2XX(typeNum))
             {
-               return mm.ToString($"F2", CultureInfo.InvariantCulture);
+               return mm.ToString("F2", CultureInfo.InvariantCulture);
             }
             else
             {
-               return mm.ToString($"F1", CultureInfo.InvariantCulture);
+               return mm.ToString("F1", CultureInfo.InvariantCulture);
             }
          }
       }
 
       public static decimal ThicknessToMili(uint thickness, int type)
       {
-         decimal tmp = (decimal)thickness / 1000.0m;
+         decimal tmp = thickness / 1000.0m;
          if(IsType2XX(type))
          {
             return Math.Round(tmp, 2, MidpointRounding.AwayFromZero);
@@ -1067,11 +1065,11 @@ namespace UTM
             }
          case Command.UTM_UNIT._0R01INCH:
             {
-               decimal tmp = (decimal)sv / 0.0254m;
+               decimal tmp = sv / 0.0254m;
                tmp /= 1000000.0m;
                tmp = Math.Round(tmp, 4, MidpointRounding.AwayFromZero);
 
-               return tmp.ToString($"F4", CultureInfo.InvariantCulture);
+               return tmp.ToString("F4", CultureInfo.InvariantCulture);
             }
          default:
             return null;
