@@ -8,21 +8,21 @@ namespace UTM
    {
       public static FileVersionInfo GetFileVersion()
       {
-         return FileVersionInfo.GetVersionInfo(Version.asm.Location);
+         return FileVersionInfo.GetVersionInfo(asm.Location);
       }
 
       public static string GetDiscription()
       {
-         object[] atts = asm.GetCustomAttributes(typeof(System.Reflection.AssemblyDescriptionAttribute), false);
-         return ((System.Reflection.AssemblyDescriptionAttribute)atts[0]).Description;
+         object[] atts = asm.GetCustomAttributes(typeof(AssemblyDescriptionAttribute), false);
+         return ((AssemblyDescriptionAttribute)atts[0]).Description;
       }
 
       public static string GetCopyright()
       {
-         object[] atts = asm.GetCustomAttributes(typeof(System.Reflection.AssemblyCopyrightAttribute), false);
-         return ((System.Reflection.AssemblyCopyrightAttribute)atts[0]).Copyright;
+         object[] atts = asm.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false);
+         return ((AssemblyCopyrightAttribute)atts[0]).Copyright;
       }
 
-      private static System.Reflection.Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
+      private static Assembly asm = Assembly.GetExecutingAssembly();
    }
 }
