@@ -64,15 +64,13 @@ namespace cscom
         {
             if (File.Exists(path))
             {
-                XmlSerializer xs;
-                xs = new XmlSerializer(typeof(Setting));
+                XmlSerializer xs = new XmlSerializer(typeof(Setting));
 
                 try
                 {
                     using (StreamReader sr = new StreamReader(path, Encoding.GetEncoding(ENCODING)))
                     {
-                        var set = new Setting();
-                        set = (Setting)xs.Deserialize(sr);
+                        var set = (Setting)xs.Deserialize(sr);
                         BaudRate = set.BaudRate;
                         DataBits = set.DataBits;
                         MajorInterval = set.MajorInterval;
@@ -113,7 +111,7 @@ namespace cscom
                 byte[] sp = new byte[1];
                 byte b = 0;
                 var ci = new CultureInfo("ja-JP");
-                if (byte.TryParse(s.Substring(2), System.Globalization.NumberStyles.HexNumber, ci, out b))
+                if (byte.TryParse(s.Substring(2), NumberStyles.HexNumber, ci, out b))
                 {
                     sp[0] = b;
                     s = Encoding.ASCII.GetString(sp);
@@ -178,22 +176,20 @@ namespace cscom
         /// </summary>
         public void Save(string path)
         {
-            XmlSerializer xs;
-            xs = new XmlSerializer(typeof(Setting));
+            XmlSerializer xs = new XmlSerializer(typeof(Setting));
             //書き込むファイルを開く
             try
             {
                 using (StreamWriter sw = new StreamWriter(path, false, Encoding.GetEncoding(ENCODING)))
                 {
-                    var set = this;
-                    var separater = set.Separater;
-                    var newLine = set.NewLine;
-                    set.Separater = ConvertEscapeString4Writing(set.Separater);
-                    set.NewLine = ConvertEscapeString4Writing(set.NewLine);
+                    var separater = Separater;
+                    var newLine = NewLine;
+                    Separater = ConvertEscapeString4Writing(Separater);
+                    NewLine = ConvertEscapeString4Writing(NewLine);
                     //シリアル化し、XMLファイルに保存する
-                    xs.Serialize(sw, set);
-                    set.Separater = separater;
-                    set.NewLine = newLine;
+                    xs.Serialize(sw, this);
+                    Separater = separater;
+                    NewLine = newLine;
                 }
             }
             catch (Exception ex)
