@@ -144,7 +144,7 @@ static class Utility
         int cnt = 0;
         foreach (DataGridViewRow row in dgv.Rows)
         {
-            bool.TryParse(((DataGridViewRow)row).Cells[idx].Value?.ToString(), out ret[cnt++]);
+            bool.TryParse(row.Cells[idx].Value?.ToString(), out ret[cnt++]);
         }
         return ret;
     }
