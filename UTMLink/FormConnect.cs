@@ -56,7 +56,7 @@ namespace UTMLink
         /// <summary>
         /// UTMより取得したバージョンおよび製品NO
         /// </summary>
-        public string farmVersion { get; private set; }
+        public string firmwareVersion { get; private set; }
 
         /// <summary>
         /// 起動時フォーム
@@ -237,11 +237,11 @@ namespace UTMLink
                     MessageBox.Show(version == string.Empty ? Resources.DG_FormatErrorDetail1 : Resources.DG_FormatErrorDetail2, Resources.DG_FormatErrorTitle, MessageBoxButtons.OK, MessageBoxIcon.Stop);
                     return ;
                 }
-                this.farmVersion = version; //UTMのバージョンを保持しておく
-                if (farmVersion.Contains(UTM.Command.SEPARATOR_CMD))
+                this.firmwareVersion = version; //UTMのバージョンを保持しておく
+                if (firmwareVersion.Contains(UTM.Command.SEPARATOR_CMD))
                 {
                     int ty = 0;
-                    if (Int32.TryParse(farmVersion.Split(UTM.Command.SEPARATOR_CMD.ToCharArray())[0], out ty))
+                    if (Int32.TryParse(firmwareVersion.Split(UTM.Command.SEPARATOR_CMD.ToCharArray())[0], out ty))
                     {
                         this.typeNumber = ty;
                     }
