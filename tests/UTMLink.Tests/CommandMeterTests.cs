@@ -31,9 +31,7 @@ namespace UTMLink.Tests
         [InlineData("fi-FI")]
         public void ClockIsSetAndRead(string name)
         {
-            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo(name);
-            try
+            Ui.InCulture(name, () =>
             {
                 using (var meter = new Meter("210"))
                 using (Command cmd = meter.Connect())
@@ -43,11 +41,7 @@ namespace UTMLink.Tests
                     Assert.True(Command.IsRtcOK(cmd.SetRTC().Value, 5));
                     Assert.True(Command.IsRtcOK(cmd.GetRTC().Value, 5));
                 }
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = culture;
-            }
+            });
         }
 
         [Fact]

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using UTM;
 using Xunit;
 
@@ -60,9 +59,7 @@ namespace UTMLink.Tests
         public void ThicknessAndSonicVelocityTextPerUnitAndType(string name)
         {
             // the list and the CSV file show a decimal point whatever the culture
-            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo(name);
-            try
+            Ui.InCulture(name, () =>
             {
                 Assert.Equal("12.3", Command.ThicknessToString(12345, Command.UTM_UNIT._0R1MM));
                 Assert.Equal("12.35", Command.ThicknessToString(12345, Command.UTM_UNIT._0R01MM));
@@ -73,11 +70,7 @@ namespace UTMLink.Tests
                 Assert.Equal("5920", Command.SonicVelocityToString(5920, Command.UTM_UNIT._0R01MM));
                 Assert.Equal("0.2331", Command.SonicVelocityToString(5920, Command.UTM_UNIT._0R01INCH));
                 Assert.Null(Command.SonicVelocityToString(5920, (Command.UTM_UNIT)9));
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = culture;
-            }
+            });
         }
 
         [Fact]

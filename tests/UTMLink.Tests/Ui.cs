@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -25,6 +26,21 @@ namespace UTMLink.Tests
             catch (TargetInvocationException ex)
             {
                 throw ex.InnerException;
+            }
+        }
+
+        /// <summary>Runs act under the culture name, as a user of that culture would.</summary>
+        public static void InCulture(string name, Action act)
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(name);
+            try
+            {
+                act();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 
