@@ -156,10 +156,9 @@ namespace cscom
         {
             if (!this._disposed)
             {
-                Close();
-
                 if (disposing)
                 {
+                    Close();
                     this.port1.Dispose();
                 }
             }
